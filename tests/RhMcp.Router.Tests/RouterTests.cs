@@ -65,7 +65,7 @@ public class RouterTests
     [Fact]
     public async Task SpawnedSlotsReachTheirOwnRhinoAndNoSlotGoesToTheLastUsed()
     {
-        var router = await StartRouterAsync();
+        await using var router = await StartRouterAsync();
         var a = Text(await CallAsync(router, "spawn_slot", "{}"));
         var b = Text(await CallAsync(router, "spawn_slot", "{}"));
         var (pidA, pidB) = (await PidAsync(router, a), await PidAsync(router, b));
