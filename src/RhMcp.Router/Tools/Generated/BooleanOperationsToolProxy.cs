@@ -1,7 +1,6 @@
 using System.Text.Json.Nodes;
 using System.ComponentModel;
 using ModelContextProtocol.Server;
-using RhMcp.Router;
 
 namespace RhMcp.Router.Tools.Generated;
 
